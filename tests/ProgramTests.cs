@@ -16,7 +16,7 @@ namespace tests
         {
             oServer = Start("dotnet", "stubs/VideoServer/bin/Debug/net10.0/VideoServer.dll admin admin stubs/VideoServer/cameras");
             // The server prints one line once it listens.
-            Assert.NotNull(oServer.StandardOutput.ReadLine());
+            Assert.StartsWith("Listening", oServer.StandardOutput.ReadLine());
         }
 
         public static Process Start(string strFile, string strArgs)
