@@ -53,9 +53,10 @@ namespace tests
             string[] aParts = Run(Quatevo, "admin admin 127.0.0.1 time").Split("RunTime: ");
             Assert.Matches(@"^\d\d:\d\d:\d\d\.\d\d$", aParts[1]);
             JsonElement oData = JsonDocument.Parse(aParts[0]).RootElement.GetProperty("data");
-            Assert.Equal(2, oData.GetArrayLength());
-            string[] aNames = { "black", "colour" };
-            for (int i = 0; i < 2; ++i)
+            Assert.Equal(3, oData.GetArrayLength());
+            // The third name holds a quote and a backslash, which the JSON must escape.
+            string[] aNames = { "black", "colour", "quote\" back\\slash" };
+            for (int i = 0; i < 3; ++i)
             {
                 Assert.Equal("/cameras/" + (i + 1), oData[i].GetProperty("{#URI}").GetString());
                 Assert.Equal(aNames[i], oData[i].GetProperty("{#NAME}").GetString());

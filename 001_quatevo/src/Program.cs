@@ -107,21 +107,20 @@ namespace quatevo
                             // names are skipped, and a missing child just leaves that key out.
                             if (node2.Name == "uri")
                             {
-                                // InnerText is inserted without escaping, so a quote or backslash
-                                // in a value breaks the JSON.
-                                json = json + "\t\t\"{#URI}\": \"" + node2.InnerText + "\",\n";
+                                // Backslashes and quotes in InnerText are escaped for JSON.
+                                json = json + "\t\t\"{#URI}\": \"" + node2.InnerText.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\",\n";
                                 continue;
                             }
                             if (node2.Name == "name")
                             {
-                                json = json + "\t\t\"{#NAME}\": \"" + node2.InnerText + "\",\n";
+                                json = json + "\t\t\"{#NAME}\": \"" + node2.InnerText.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\",\n";
                                 continue;
                             }
                             if (node2.Name == "image-uri")
                             {
                                 // Only image-uri has no trailing comma, so valid JSON needs it to
                                 // be the last matched child of each camera.
-                                json = json + "\t\t\"{#IMAGE_URI}\": \"" + node2.InnerText + "\"\n";
+                                json = json + "\t\t\"{#IMAGE_URI}\": \"" + node2.InnerText.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"\n";
                                 continue;
                             }
                         }
