@@ -105,22 +105,23 @@ namespace quatevo
                         {
                             // Names are matched exactly and case-sensitively; children with other
                             // names are skipped, and a missing child just leaves that key out.
+                            // Backslashes and quotes in InnerText are escaped for JSON.
+                            string text = node2.InnerText.Replace("\\", "\\\\").Replace("\"", "\\\"");
                             if (node2.Name == "uri")
                             {
-                                // Backslashes and quotes in InnerText are escaped for JSON.
-                                json = json + "\t\t\"{#URI}\": \"" + node2.InnerText.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\",\n";
+                                json = json + "\t\t\"{#URI}\": \"" + text + "\",\n";
                                 continue;
                             }
                             if (node2.Name == "name")
                             {
-                                json = json + "\t\t\"{#NAME}\": \"" + node2.InnerText.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\",\n";
+                                json = json + "\t\t\"{#NAME}\": \"" + text + "\",\n";
                                 continue;
                             }
                             if (node2.Name == "image-uri")
                             {
                                 // Only image-uri has no trailing comma, so valid JSON needs it to
                                 // be the last matched child of each camera.
-                                json = json + "\t\t\"{#IMAGE_URI}\": \"" + node2.InnerText.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"\n";
+                                json = json + "\t\t\"{#IMAGE_URI}\": \"" + text + "\"\n";
                                 continue;
                             }
                         }
