@@ -35,8 +35,8 @@ namespace tests
 
     public class ProgramTests : IClassFixture<VideoServerFixture>
     {
-        const string Quatevo = "001_quatevo/bin/Debug/net48/quatevo.exe";
-        const string Selvotor = "002_selvotor/bin/Debug/net48/selvotor.exe";
+        const string Quatevo = "quatevo/bin/Debug/net48/quatevo.exe";
+        const string Selvotor = "selvotor/bin/Debug/net48/selvotor.exe";
 
         // Runs one of the programs under mono, as a user does, and returns what it prints.
         static string Run(string strExe, string strArgs)
