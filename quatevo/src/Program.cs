@@ -28,11 +28,11 @@ namespace quatevo
             if (args.Length >= 3)
             {
                 // Проверка IP.
-                MatchCollection match = pattern.Matches(args[2]);
+                MatchCollection matches = pattern.Matches(args[2]);
                 // The pattern has no anchors, so it only finds a dotted group anywhere in the
                 // argument; octets up to 999 and surrounding text still pass, while a second
                 // dotted group fails.
-                if (match.Count != 1)
+                if (matches.Count != 1)
                 {
                     Console.WriteLine("Invalid IP address.");
 
@@ -50,9 +50,9 @@ namespace quatevo
                 }
 
                 // Формируем строку запроса для получения списка камер (по документации Brivatro)
-                var httpWebRequest = "http://" + args[2] + ":9786/cameras/";
+                var requestUri = "http://" + args[2] + ":9786/cameras/";
 
-                var webRequest = WebRequest.Create(httpWebRequest);
+                var webRequest = WebRequest.Create(requestUri);
                 // Credentials are sent only after the server challenges, using whatever scheme it
                 // asks for.
                 webRequest.Credentials = new NetworkCredential(args[0], args[1]);
@@ -101,23 +101,23 @@ namespace quatevo
                         json = json + "\t{\n";
 
                         // Parse uri, name, image-uri nodes
-                        foreach (XmlNode node2 in node.ChildNodes)
+                        foreach (XmlNode childNode in node.ChildNodes)
                         {
                             // Names are matched exactly and case-sensitively; children with other
                             // names are skipped, and a missing child just leaves that key out.
                             // Backslashes and quotes in InnerText are escaped for JSON.
-                            string text = node2.InnerText.Replace("\\", "\\\\").Replace("\"", "\\\"");
-                            if (node2.Name == "uri")
+                            string text = childNode.InnerText.Replace("\\", "\\\\").Replace("\"", "\\\"");
+                            if (childNode.Name == "uri")
                             {
                                 json = json + "\t\t\"{#URI}\": \"" + text + "\",\n";
                                 continue;
                             }
-                            if (node2.Name == "name")
+                            if (childNode.Name == "name")
                             {
                                 json = json + "\t\t\"{#NAME}\": \"" + text + "\",\n";
                                 continue;
                             }
-                            if (node2.Name == "image-uri")
+                            if (childNode.Name == "image-uri")
                             {
                                 // Only image-uri has no trailing comma, so valid JSON needs it to
                                 // be the last matched child of each camera.
