@@ -20,15 +20,15 @@ namespace selvotor
             // Arguments are login, password, IP, URI, and an optional "time".
             if (args.Length >= 4)
             {
-                MatchCollection oMColleciton = oIPRegex.Matches(args[2]);
-                if(oMColleciton.Count != 1)
+                MatchCollection oMatchCollection = oIPRegex.Matches(args[2]);
+                if(oMatchCollection.Count != 1)
                 {
                     Console.WriteLine("Invalid IP address.");
                     Environment.Exit(0);
                 }
 
-                oMColleciton = oURIRegex.Matches(args[3]);
-                if (oMColleciton.Count != 1)
+                oMatchCollection = oURIRegex.Matches(args[3]);
+                if (oMatchCollection.Count != 1)
                 {
                     Console.WriteLine("Invalid URI string.");
                     Environment.Exit(0);
@@ -43,8 +43,8 @@ namespace selvotor
 
                 // The port is fixed at 9786, and args[3] already begins with a slash, so the parts
                 // join directly.
-                string strBase = "http://" + args[2] + ":9786" + args[3];
-                WebRequest oWebRequest = WebRequest.Create(strBase);
+                string strUrl = "http://" + args[2] + ":9786" + args[3];
+                WebRequest oWebRequest = WebRequest.Create(strUrl);
                 oWebRequest.Credentials = new NetworkCredential(args[0], args[1]);
 
                 try
